@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Stores;
-using Ixsavik.Models;
 using UnityEngine.SceneManagement;
 using Firebase.Database;
 

@@ -1,12 +1,8 @@
 using UnityEngine;
 using System.Collections;
 using UnityEngine.UI;
-using Facebook;
-using Stores;
 using System.Collections.Generic;
-using RalriVia;
 using AssemblyCSharp;
-using UnityEngine.Analytics;
 
 /// <summary>
 /// Switches between the song list and one play screen, and refreshes the row that started play when

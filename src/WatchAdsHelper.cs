@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using GoogleMobileAds;
 using GoogleMobileAds.Api;
 
 public class WatchAdsHelper : MonoBehaviour {
