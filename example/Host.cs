@@ -22,6 +22,7 @@ namespace Example
         {
             EngineHost.Reset();
             TrashMan.Reset();
+            GoogleMobileAds.Api.RewardBasedVideoAd.Reset();
             ResetGameStatics();
             Application.persistentDataPath = Path.GetFullPath(dataDir);
             Directory.CreateDirectory(Application.persistentDataPath);
@@ -55,10 +56,11 @@ namespace Example
         {
             var parts = (line ?? "").Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
             if (parts.Length == 0) return "";
+            if (parts[0] == "quit") return "";
             string error = null;
             try
             {
-                switch (parts[0])
+                EngineHost.OnLoop(() => { switch (parts[0])
                 {
                     case "click": error = Click(parts[1]); break;
                     case "type": error = TypeText(parts[1], parts.Length > 2 ? parts[2] : ""); break;
@@ -71,9 +73,8 @@ namespace Example
                         break;
                     case "load": SceneLoader.Load(parts[1]); break;
                     case "show": break;
-                    case "quit": return "";
                     default: error = "commands: click PATH, type PATH TEXT, touch X Y [SECONDS], wait SECONDS, pick FILE, load SCENE, show, quit"; break;
-                }
+                } });
             }
             catch (IndexOutOfRangeException) { error = "missing argument: " + line; }
             catch (FormatException) { error = "not a number: " + line; }
@@ -162,6 +163,8 @@ namespace Example
             if (!t.gameObject.activeInHierarchy) return;
             var text = t.GetComponent<Text>();
             if (text != null) sb.Append(path).Append(": ").Append(text.text).Append('\n');
+            var field = t.GetComponent<InputField>();
+            if (field != null) sb.Append(path).Append(": [").Append(field.text).Append("]\n");
             var button = t.GetComponent<Button>();
             if (button != null || t.GetComponent<IPointerDownHandler>() != null)
                 sb.Append("[").Append(path).Append("]").Append(button == null || button.interactable ? "" : " (disabled)").Append('\n');

@@ -117,7 +117,7 @@ namespace Example
 
             var ui = UI("Canvas", t).transform;
             play.mScoreText = Comp<Text>("Score", ui, typeof(Animator));
-            for (int i = 0; i < 4; i++) play.countdownObj[i] = Label("Countdown", ui, i < 3 ? (3 - i) + "" : "Go").gameObject.AddComponent<Animator>();
+            for (int i = 0; i < 4; i++) play.countdownObj[i] = Label("Countdown" + (i < 3 ? (3 - i) + "" : "Go"), ui, i < 3 ? (3 - i) + "" : "Go").gameObject.AddComponent<Animator>();
             foreach (var a in play.countdownObj) a.gameObject.SetActive(false);
             play.endlessTextAnim = Label("EndlessText", ui, "Endless challenge").gameObject.AddComponent<Animator>();
             play.endlessTextAnim.gameObject.SetActive(false);

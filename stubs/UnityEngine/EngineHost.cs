@@ -72,8 +72,9 @@ namespace UnityEngine
             Input.Reset();
         }
 
-        /// <summary>Runs <paramref name="a"/> as a task on the loop's scheduler, here and now.</summary>
-        static void OnLoop(Action a)
+        /// <summary>Runs <paramref name="a"/> as a task on the loop's scheduler, here and now (the host's commands
+        /// run so, as a player's input does, so that their continuations come back to the loop).</summary>
+        public static void OnLoop(Action a)
         {
             if (onLoop) { a(); return; }
             onLoop = true;
