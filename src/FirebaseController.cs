@@ -987,7 +987,7 @@ public class FirebaseController : MonoBehaviour {
         }
     }
 
-    private void createUser () {
+    public static void createUser () {
         DatabaseReference taleUsers = FirebaseDatabase.DefaultInstance.GetReference ("Users");
         string vb_generatedKey = taleUsers.Push ().Key;
 

@@ -33,6 +33,7 @@ public class ProfileController : MonoBehaviour
         reference = FirebaseDatabase.DefaultInstance
             .GetReference("Users");
 
+        if (GameStats.getUserInfo() == null) FirebaseController.createUser();
         UserInfo user = GameStats.getUserInfo();
         userName.text = user.username;
         FirebaseStorage storage = FirebaseStorage.DefaultInstance;
