@@ -69,6 +69,7 @@ public class FirebaseController : MonoBehaviour {
 
         if (GameStats.getUserInfo () == null) {
             createUser ();
+            userInfo = GameStats.getUserInfo ();
         } else {
             userInfo = GameStats.getUserInfo ();
         }
@@ -941,7 +942,7 @@ public class FirebaseController : MonoBehaviour {
     /// Clears the lobby view, frees bots if no real user remains, and joins a room again from the
     /// start.
     /// </summary>
-    private void showWaitingScreen () {
+    public void showWaitingScreen () {
         for (int i = 0; i < 4; i++) {
             waitingStatusGameObj[i].SetActive (true);
             userInfoGameObj[i].SetActive (false);

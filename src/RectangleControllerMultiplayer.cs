@@ -749,13 +749,12 @@ public class RectangleControllerMultiplayer : MonoBehaviour
 
         posCheckTouch = 0;
 
-        // Outside custom-speed mode, stores speed times 1.3 and the current score as the song's
-        // resume point.
+        // Outside custom-speed mode, keeps speed times 1.3 and the current score on the played song.
+        // It is a catalogue copy whose songId is not the database's, so it is not stored.
         if (playingSong.speed == -1)
         {
             float newSpeed = speed * 1.3f;
             playingSong.setSpeedAndScore(newSpeed, score);
-            dbHelper.updateSongInfo(playingSong);
         }
         speed *= 1.2f;
     }

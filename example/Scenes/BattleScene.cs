@@ -90,8 +90,8 @@ namespace Example
                 Label("NumberDiamonds", UI("Reward", view.transform).transform);
                 Label("Crown", view.transform, "crown");
             }
-            // The result screen's way back to the lobby: FirebaseController.showWaitingScreen (not public).
-            result.buttonContinue = Btn("Continue", result.transform, () => fb.SendMessage("showWaitingScreen"));
+            // The result screen's way back to the lobby.
+            result.buttonContinue = Btn("Continue", result.transform, () => fb.showWaitingScreen());
             result.gameObject.SetActive(false);
         }
 
