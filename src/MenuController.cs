@@ -117,6 +117,7 @@ public class MenuController : MonoBehaviour
 
         bestScoreTxt.text = info.bestScore.ToString();
         button.GetComponent<ButtonController>().songInfo = info;
+        button.GetComponent<ButtonController>().index = rect.GetComponentInParent<InfinityBaseItem>().index;
 
         // A speed of -1 hides the custom-speed button; otherwise that button is given the song so
         // it can start it.

@@ -11,6 +11,14 @@ public class WatchAdsHelper : MonoBehaviour {
         this.HandleRewardBasedVideoRewarded);
    }
 
+    // The video is one shared object: a destroyed helper (the scene left) must stop answering it.
+    void OnDestroy()
+    {
+        RewardBasedVideoAd.Instance.OnAdFailedToLoad -= HandleRewardBasedVideoFailedToLoad;
+        RewardBasedVideoAd.Instance.OnAdClosed -= HandleRewardBasedVideoClosed;
+        RewardBasedVideoAd.Instance.OnAdRewarded -= HandleRewardBasedVideoRewarded;
+    }
+
     public void showAds()
     {
         adhelper.showVideoAds();

@@ -72,8 +72,8 @@ namespace Example
             Label("Text", ads.transform, "Watch a video: +50");
             Btn("Watch", ads.transform, ads.GetComponent<WatchAdsHelper>().showAds, buttons.playNotesClick);
             var removeAds = UI("RemoveAds", list.transform);
-            Label("Text", removeAds.transform, "Remove ads");
             canvas.removeAds = Btn("Buy", removeAds.transform, buttons.playNotesClick); // the store's purchase: no store here
+            Label("Text", canvas.removeAds.transform, "Remove ads");
             list.skipObjects.AddRange(new[] { sticky, ads, removeAds });
 
             canvas.panelMusic = UI("PanelMusic", canvasGo.transform, typeof(MenuController));
