@@ -48,6 +48,7 @@ public class CanvasController : MonoBehaviour
         // list non-empty on a normal first launch.
         if (song == null)
             song = songs[0];
+        GameStats.setCurrentPlayingSong(song);
     }
 
     void Start()
@@ -233,6 +234,7 @@ public class CanvasController : MonoBehaviour
     /// </summary>
     public void startPlayScene()
     {
+        RectangleParent.isGameOver = false;
         StartCoroutine(startGameScene());
     }
 

@@ -420,6 +420,7 @@ public class RectangleControl :MonoBehaviour
     void Start()
     {
         generatePositions();
+        rectangleListSize = rectangleList.Count;
         start = transform.position;
         // Shifts the whole field up by startPoint rows.
         transform.position += new Vector3(0, startPoint * (defaultHeightInVp + defaultPadding) * Camera.main.orthographicSize * 2);
@@ -1143,8 +1144,8 @@ public class RectangleControl :MonoBehaviour
 
     void checkAndIncreaseCrowns()
     {
-        // Crowns can go up to 7 in total, which is three stars plus four crowns.
-        if (numberStarsReach >= 3 && numberStarsReach <= 6)
+        // Crowns can go up to 6 in total, which is three stars plus three crowns.
+        if (numberStarsReach >= 3 && numberStarsReach < 6)
         {
             numberStarsReach++;
             GameStats.updateNumberStarReach(numberStarsReach);
@@ -1213,7 +1214,7 @@ public class RectangleControl :MonoBehaviour
 
     IEnumerator animateCrowns()
     {
-        crownsHighScore.gameObject.SetActive(true);
+        (numberStarsReach == 5 ? crownsHighScoreTwo : crownsHighScore).gameObject.SetActive(true);
         int posStart = numberStarsReach - 3 == 1 ? 1 : 0;
         int numberReach = numberStarsReach - 3;
         if (numberReach == 2)
