@@ -1144,8 +1144,8 @@ public class RectangleControl :MonoBehaviour
 
     void checkAndIncreaseCrowns()
     {
-        // Crowns can go up to 6 in total, which is three stars plus three crowns.
-        if (numberStarsReach >= 3 && numberStarsReach < 6)
+        // Crowns can go up to 7 in total, which is three stars plus four crowns.
+        if (numberStarsReach >= 3 && numberStarsReach <= 6)
         {
             numberStarsReach++;
             GameStats.updateNumberStarReach(numberStarsReach);

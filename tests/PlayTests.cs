@@ -156,17 +156,17 @@ namespace Tests
         {
             host = Start();
             Open();
-            var speeds = Enumerable.Range(0, 5).Select(_ => Play(18)).ToArray();
+            var speeds = Enumerable.Range(0, 6).Select(_ => Play(18)).ToArray();
             Assert.Contains("Menu/PlayScreen/Canvas/EndlessText: Endless challenge", log.ToString());
             Assert.DoesNotContain("error:", log.ToString());
-            for (int i = 1; i < 5; i++) Assert.InRange(speeds[i] / speeds[i - 1], 1.17, 1.23);
+            for (int i = 1; i < 6; i++) Assert.InRange(speeds[i] / speeds[i - 1], 1.17, 1.23);
             var passSounds = Regex.Matches(log.ToString(), @"MainNotes/PassPage(\w+)").Select(m => m.Groups[1].Value);
-            Assert.Equal(new[] { "Three", "One", "Two", "Three" }, passSounds); // 3 stars, then crowns 1..3, no more
+            Assert.Equal(new[] { "Three", "One", "Two", "Three", "One" }, passSounds); // 3 stars, then crowns 1..4, no more
             Assert.Equal(9 * 1.3f, Stored().speed);
             Assert.Equal(22, Stored().scoreAtSpeed);
             Miss();
-            Assert.Contains("sound: event:/Sound/MainNotes/ThreeCrown", screen); // six: three crowns
-            Assert.Equal(6, Stored().numberStarsReach);
+            Assert.Contains("sound: event:/Sound/MainNotes/OneCrown", screen); // seven: the sound cycles by three
+            Assert.Equal(7, Stored().numberStarsReach);
             Assert.Contains(Over + "Diamonds: 15", screen); // crowns in a normal game bring no diamond
         }
 

@@ -96,10 +96,10 @@ namespace Example
             rc.footer = UI("Footer", canvas, typeof(Animator)).GetComponent<RectTransform>();
             Label("Title", rc.footer);
             Label("BestScore", rc.footer);
-            Animators("Stars", rc.footer, 3);
+            Animators("Stars", rc.footer, 4); // three stars, or up to four crowns
             rc.starsHighScore = Animators("StarsHighScore", canvas, 3);
             rc.starsHighScoreTwo = Animators("StarsHighScoreTwo", canvas, 2);
-            rc.crownsHighScore = Animators("CrownsHighScore", canvas, 3);
+            rc.crownsHighScore = Animators("CrownsHighScore", canvas, 4);
             rc.crownsHighScoreTwo = Animators("CrownsHighScoreTwo", canvas, 2);
             root.GetComponent<TestScript>().gameOver = gameOver;
             return root;

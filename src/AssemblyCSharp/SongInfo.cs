@@ -20,7 +20,7 @@ namespace AssemblyCSharp{
 		public bool isUnlock;
 		// score of one full pass of the chart: the measure for stars by score
 		public int maxScore;
-		// 0..3 stars, then crowns up to 6
+		// 0..3 stars, then crowns up to 7
 		public int numberStarsReach;
 		public string description;
 		// -1 until the first endless pass stores its speed
