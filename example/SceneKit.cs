@@ -2,8 +2,8 @@
 // no engine scene files are written).
 using System;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 namespace Example
@@ -59,46 +59,17 @@ namespace Example
         }
 
         /// <summary>Wires <paramref name="button"/> to call each of <paramref name="onClick"/>. A method of a
-        /// component is kept as a persistent call (OnClickCall), so copies of a prefab call their own copy.</summary>
+        /// component is kept as a persistent call, so copies of a prefab call their own copy.</summary>
         public static Button On(Button button, params Action[] onClick)
         {
             foreach (var call in onClick ?? new Action[0])
             {
                 if (call == null) continue;
-                if (call.Target is Component target)
-                {
-                    var persistent = button.gameObject.AddComponent<OnClickCall>();
-                    persistent.target = target;
-                    persistent.method = call.Method.Name;
-                }
+                if (call.Target is Component)
+                    button.onClick.AddPersistentListener((UnityAction)Delegate.CreateDelegate(typeof(UnityAction), call.Target, call.Method));
                 else button.onClick.AddListener(() => call());
             }
             return button;
-        }
-    }
-
-    /// <summary>The scene's stored click wiring: on Awake adds a listener that calls target.method().</summary>
-    public class OnClickCall : MonoBehaviour
-    {
-        public Component target;
-        public string method;
-
-        void Awake()
-        {
-            GetComponent<Button>().onClick.AddListener(Call);
-        }
-
-        void Call()
-        {
-            try
-            {
-                target.GetType().GetMethod(method, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, Type.EmptyTypes, null)
-                    .Invoke(target, null);
-            }
-            catch (TargetInvocationException e)
-            {
-                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
-            }
         }
     }
 }

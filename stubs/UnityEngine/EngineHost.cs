@@ -64,6 +64,7 @@ namespace UnityEngine
             scenes.Clear();
             lock (posted) posted.Clear();
             scheduler.Clear();
+            foreach (var root in roots) MarkDestroyed(root);   // a new process: what the old one held is gone
             roots.Clear(); behaviours.Clear(); coroutines.Clear(); pendingDestroy.Clear(); loads.Clear();
             activeScene = "";
             building = buildingPrefab = false;
@@ -177,6 +178,13 @@ namespace UnityEngine
             foreach (var g in tree)
                 foreach (var c in g.components.ToArray()) (c as MonoBehaviour)?.Kill();
             go.transform.Detach();
+            MarkDestroyed(go);
+        }
+
+        static void MarkDestroyed(GameObject go)
+        {
+            var tree = new List<GameObject>();
+            Gather(go.transform, tree);
             foreach (var g in tree)
             {
                 g.destroyed = true;
