@@ -42,18 +42,12 @@ namespace GoogleMobileAds.Api
         public double Amount { get; set; }
     }
 
-    public class InterstitialAd
+    /// <summary>What both ad kinds share: a load that succeeds one frame later, used up by one show.</summary>
+    public abstract class LoadedAd
     {
-        public event EventHandler<EventArgs> OnAdClosed;
-        readonly string adUnitId;
         bool loaded;
 
-        public InterstitialAd(string adUnitId)
-        {
-            this.adUnitId = adUnitId;
-        }
-
-        public void LoadAd(AdRequest request)
+        protected void Load()
         {
             EngineHost.Post(() => loaded = true);
         }
@@ -63,17 +57,39 @@ namespace GoogleMobileAds.Api
             return loaded;
         }
 
-        // One load shows once; the closed event comes on the next frame.
-        public void Show()
+        /// <summary>Uses the load up and reports the ad; false when nothing was loaded.</summary>
+        protected bool Shown(string kind)
         {
-            if (!loaded) return;
+            if (!loaded) return false;
             loaded = false;
-            HostReport.Report("ad", "interstitial");
-            EngineHost.Post(() => OnAdClosed?.Invoke(this, EventArgs.Empty));
+            HostReport.Report("ad", kind);
+            return true;
         }
     }
 
-    public class RewardBasedVideoAd
+    public class InterstitialAd : LoadedAd
+    {
+        public event EventHandler<EventArgs> OnAdClosed;
+        readonly string adUnitId;
+
+        public InterstitialAd(string adUnitId)
+        {
+            this.adUnitId = adUnitId;
+        }
+
+        public void LoadAd(AdRequest request)
+        {
+            Load();
+        }
+
+        // The closed event comes on the next frame.
+        public void Show()
+        {
+            if (Shown("interstitial")) EngineHost.Post(() => OnAdClosed?.Invoke(this, EventArgs.Empty));
+        }
+    }
+
+    public class RewardBasedVideoAd : LoadedAd
     {
         static RewardBasedVideoAd instance;
         public static RewardBasedVideoAd Instance
@@ -92,25 +108,17 @@ namespace GoogleMobileAds.Api
 #pragma warning restore CS0067
         public event EventHandler<EventArgs> OnAdClosed;
         public event EventHandler<Reward> OnAdRewarded;
-        bool loaded;
 
         // Loads always succeed here, so OnAdFailedToLoad is never raised.
         public void LoadAd(AdRequest request, string adUnitId)
         {
-            EngineHost.Post(() => loaded = true);
-        }
-
-        public bool IsLoaded()
-        {
-            return loaded;
+            Load();
         }
 
         // A video watched to the end: rewarded, then closed, both on the next frame.
         public void Show()
         {
-            if (!loaded) return;
-            loaded = false;
-            HostReport.Report("ad", "rewarded video");
+            if (!Shown("rewarded video")) return;
             EngineHost.Post(() =>
             {
                 OnAdRewarded?.Invoke(this, new Reward { Type = "score", Amount = 50 });
