@@ -49,6 +49,7 @@ namespace Example
             GameStats.verticalScrollbarValue = -1f;
             RectangleParent.reset();
             RectangleControl.isGameStart = false;
+            RectangleControllerMultiplayer.isGameStart = false;
         }
 
         /// <summary>Runs one command line and returns the screen printed after it ("" for quit).</summary>
