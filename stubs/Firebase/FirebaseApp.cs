@@ -1,6 +1,7 @@
 // Stands in for the Firebase Unity SDK (the game's server), written for this project: the app object,
 // the editor URL setting (nothing to point at: the server is in the process) and the frame-loop delivery
-// that every task of the Database and Storage stand-ins goes through.
+// that every task of the Database and Storage stand-ins goes through; Firebase.Extensions' continuation on
+// the main thread.
 using System;
 using System.Threading.Tasks;
 using UnityEngine;
@@ -33,5 +34,22 @@ namespace Firebase.Unity.Editor
     public static class FirebaseEditorExtensions
     {
         public static void SetEditorDatabaseUrl(this FirebaseApp app, string url) { }
+    }
+}
+
+namespace Firebase.Extensions
+{
+    public static class TaskExtension
+    {
+        /// <summary>Runs the continuation on the engine's main thread (the frame loop).</summary>
+        public static Task ContinueWithOnMainThread(this Task task, Action<Task> continuation)
+        {
+            return task.ContinueWith(continuation, System.Threading.CancellationToken.None, TaskContinuationOptions.None, EngineHost.MainThread);
+        }
+
+        public static Task ContinueWithOnMainThread<T>(this Task<T> task, Action<Task<T>> continuation)
+        {
+            return task.ContinueWith(continuation, System.Threading.CancellationToken.None, TaskContinuationOptions.None, EngineHost.MainThread);
+        }
     }
 }

@@ -19,6 +19,8 @@ namespace UnityEngine
         static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
         static readonly List<Action> posted = new List<Action>();
         static readonly LoopScheduler scheduler = new LoopScheduler();
+        /// <summary>The loop's scheduler: what runs there runs on the main thread.</summary>
+        internal static TaskScheduler MainThread { get { return scheduler; } }
         internal static readonly List<GameObject> roots = new List<GameObject>();
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
