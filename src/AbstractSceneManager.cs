@@ -256,10 +256,10 @@ public abstract class AbstractSceneManager : MonoBehaviour
 	{
 		OnNextScenePostLoad();
 
-		// Names change only after load and unload finish, so Run sees no pending switch from here
-		// on.
+		// Names change only after load and unload finish. The current name is the scene that was
+		// loaded, so a switch requested while it loaded stays pending for Run.
 		_PreviousSceneName = _CurrentSceneName;
-		_CurrentSceneName = _NextSceneName;
+		_CurrentSceneName = UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
 
         _SceneState = SceneStateEnum.Ready;
 	}

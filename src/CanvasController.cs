@@ -321,7 +321,8 @@ public class CanvasController : MonoBehaviour
                 if (current != 0)
                 {
                     // Installs older than 21 are fully reseeded by clearing the first-time flag;
-                    // initData then inserts the whole getListSong catalogue.
+                    // initData then inserts the whole getListSong catalogue. From 21 on, each batch
+                    // of songs that a later build added runs when the stored code is older than it.
                     if (current < 21)
                     {
                         GameStats.resetFirstTimeInit();
@@ -354,7 +355,7 @@ public class CanvasController : MonoBehaviour
                     {
                         dialogChangelog.SetActive(true);
                     }
-                    else if (current == 24)
+                    if (current >= 21 && current <= 24)
                     {
                         SongData songData = new SongData();
                         List<SongInfo> songsAdded = new List<SongInfo>();
@@ -367,7 +368,7 @@ public class CanvasController : MonoBehaviour
                         dialogChangelog.SetActive(true);
 
                     }
-                    else if (current == 37 || current == 38)
+                    if (current >= 21 && current <= 38)
                     {
                         SongData songData = new SongData();
                         List<SongInfo> songsAdded = new List<SongInfo>();
@@ -381,7 +382,7 @@ public class CanvasController : MonoBehaviour
                         DatabaseHelper.getInstance().insertListSongs(songsAdded);
                         dialogChangelog.SetActive(true);
                     }
-                    else if (current <= 40)
+                    if (current >= 21 && current <= 40)
                     {
                         SongData songData = new SongData();
                         List<SongInfo> songsAdded = new List<SongInfo>();
@@ -401,7 +402,7 @@ public class CanvasController : MonoBehaviour
                     {
                         dialogChangelog.SetActive(true);
                     }
-                    else if (current == 47 || current == 48)
+                    if (current >= 21 && current <= 48)
                     {
                         SongData songData = new SongData();
                         List<SongInfo> songsAdded = new List<SongInfo>();

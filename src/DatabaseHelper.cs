@@ -159,8 +159,8 @@ public class DatabaseHelper
 		db.SetBoxRecycler (new Storehouse ());
 		db.GetConfig ().EnsureTable<SongInfo> ("SongInfo", new string[] { "songId" });
 		AutoBox box = db.Open ();
-		// Deletes by key only in the range 1200 to 5999; rows with ids outside it stay.
-		for (long i = 1200; i < 6000; i++) {
+		// Deletes by key from the sequence's first id, 1, up to 5999.
+		for (long i = 1; i < 6000; i++) {
 			box.Delete ("SongInfo", i);
 		}
 		box.GetDatabase ().Dispose ();

@@ -124,7 +124,9 @@ public class GameOverController : MonoBehaviour
 		var menuWrapper = GetComponentInParent<TestScript> ();
 		menuWrapper.reloadPlayScene ();
 		var gaHelper = GetComponentInParent<GoogleAnalyticsHelper> ();
-		gaHelper.logScreen ("PlayScene");
+		if (gaHelper != null) {
+			gaHelper.logScreen ("PlayScene");
+		}
 	}
 
 	public void backToHome ()

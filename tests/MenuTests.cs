@@ -195,16 +195,16 @@ namespace Tests
 
         [Theory]
         [InlineData(10, 147, false)] // before 21: the whole catalogue is seeded again
-        [InlineData(21, 8, true)]
-        [InlineData(22, 0, true)]
-        [InlineData(24, 5, true)]
-        [InlineData(30, 9, true)]
-        [InlineData(37, 7, true)]
-        [InlineData(41, 0, true)]
-        [InlineData(43, 0, false)]
+        [InlineData(21, 34, true)] // every batch from the stored code's on: 8 + 5 + 7 + 9 + 5
+        [InlineData(22, 26, true)]
+        [InlineData(24, 26, true)]
+        [InlineData(30, 21, true)]
+        [InlineData(37, 21, true)]
+        [InlineData(41, 5, true)]
+        [InlineData(43, 5, true)]
         [InlineData(47, 5, true)]
         [InlineData(50, 0, false)]
-        public void UpdateRunsTheBranchOfTheStoredVersionAndStoresTheNewOne(int stored, int added, bool changelog)
+        public void UpdateRunsTheBatchesNewerThanTheStoredVersionAndStoresTheNewOne(int stored, int added, bool changelog)
         {
             int before = Rows(Start(stored).Run("show"));
             var host = Start(50);

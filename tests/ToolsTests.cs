@@ -84,6 +84,19 @@ namespace Tests
             Assert.Empty(LoaderFrames(host, 5));
         }
 
+        [Fact]
+        public void ASwitchMadeWhileAnotherSceneLoadsFollowsIt()
+        {
+            var host = Start();
+            host.Run("load ScrollScene");
+            LoaderFrames(host, 3);
+            host.Run("load MenuScene");
+            var frames = LoaderFrames(host, 30);
+            Assert.Contains("close ScrollScene", frames);
+            Assert.Equal("running MenuScene", frames.Last());
+            Assert.StartsWith("scene MenuScene", host.Run("show"));
+        }
+
         static List<SongInfo> Songs(DB db)
         {
             using (var c = db.Open().Cube())
@@ -135,6 +148,8 @@ namespace Tests
             Assert.Equal(0, store.ShipTo(slave)); // nothing to ship
             Assert.Equal(JsonConvert.SerializeObject(Songs(master)), JsonConvert.SerializeObject(Songs(slave)));
             master.Dispose();
+            helper.deleteAllSongData();
+            Assert.Empty(helper.getAllSongs());
         }
     }
 }
