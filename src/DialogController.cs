@@ -22,6 +22,7 @@ public class DialogController : MonoBehaviour
 		// Activated first because the Animator is not found or driven while the object is
 		// inactive.
 		transform.gameObject.SetActive (true);
+		StopAllCoroutines ();
 		var animator = GetComponentInChildren <Animator> ();
 		animator.SetTrigger ("SlideIn");
 	}

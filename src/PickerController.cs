@@ -14,7 +14,7 @@ public class PickerController : MonoBehaviour
 
     void Start()
     {
-        // Each picked path starts a load that fills rawImg and byteArray.
+        // Each picked path starts a load that, if the image loads, fills rawImg and byteArray.
         // ProfileController.saveAvatar on the same GameObject reads byteArray later.
         imagePicker.Completed += path =>
         {
@@ -42,6 +42,7 @@ public class PickerController : MonoBehaviour
         if (texture == null)
         {
             Debug.LogError("Failed to load texture url:" + url);
+            yield break;
         }
 
         img.texture = texture;

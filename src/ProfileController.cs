@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Assets.PianoTiles.Scripts.Model;
 using Firebase;
 using Firebase.Database;
+using Firebase.Extensions;
 using Firebase.Storage;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -46,7 +47,7 @@ public class ProfileController : MonoBehaviour
             StorageReference imageRef =
                 storage_ref.Child("images/" + user.userId + ".png");
 
-            imageRef.GetDownloadUrlAsync().ContinueWith((task) =>
+            imageRef.GetDownloadUrlAsync().ContinueWithOnMainThread((task) =>
             {
                 Debug.Log("name avatarUrl 22 " + user.userId);
                 // If the fetch fails or is cancelled, the avatar is left unchanged and no message
@@ -93,11 +94,12 @@ public class ProfileController : MonoBehaviour
             // hides it.
             showLoadingWithoutTimeOut();
 
-            imageRef.PutBytesAsync(bytes).ContinueWith((task) =>
+            imageRef.PutBytesAsync(bytes).ContinueWithOnMainThread((task) =>
                 {
                     if (task.IsFaulted)
                     {
                         Debug.Log(task.Exception.ToString());
+                        showDialogError("Updated failed.Please try again later");
                     }
                     else
                     {
@@ -144,7 +146,7 @@ public class ProfileController : MonoBehaviour
 
             // Any record whose username matches counts as taken, the player's own record included.
             reference.OrderByChild("username").EqualTo(name)
-                .GetValueAsync().ContinueWith((task) =>
+                .GetValueAsync().ContinueWithOnMainThread((task) =>
                 {
                     if (task.IsFaulted)
                     {
@@ -186,7 +188,7 @@ public class ProfileController : MonoBehaviour
         UserInfo user = GameStats.getUserInfo();
 
         reference.Child(user.userId).Child("username")
-            .SetValueAsync(name).ContinueWith((task) =>
+            .SetValueAsync(name).ContinueWithOnMainThread((task) =>
             {
                 // This cancels the pending timeout so it cannot report failure after this result.
                 StopAllCoroutines();

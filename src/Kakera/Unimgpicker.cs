@@ -10,7 +10,7 @@ namespace Kakera
         public event ImageDelegate Completed;
         public event ErrorDelegate Failed;
 
-        private IPicker picker = new PickerAndroid();
+        private IPicker picker = Application.isMobilePlatform ? (IPicker)new PickerAndroid() : new PickerUnsupported();
 
         public void Show(string title, string outputFileName, int maxSize)
         {
