@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Assets.PianoTiles.Scripts.Model;
 using Firebase;
 using Firebase.Database;
+using Firebase.Extensions;
 using Firebase.Storage;
 using Firebase.Unity.Editor;
 using UnityEngine;
@@ -60,6 +61,7 @@ public class FirebaseController : MonoBehaviour {
     private int numberUserPlaying = -1, myScore;
     private Dictionary<int, bool> mapUserAvailable = new Dictionary<int, bool> ();
     private int shouldDeleteBots = STATE_NORMAL;
+    private Coroutine botCoroutine;
 
     // Use this for initialization
     void Start () {
@@ -121,7 +123,7 @@ public class FirebaseController : MonoBehaviour {
 
         // Rooms are scanned from the id after the last saved room, wrapping back to room 1 after
         // room 20, so repeated joins rotate through rooms instead of retrying the same one first.
-        mRefBattle.OrderByChild ("id").StartAt (roomId).GetValueAsync ().ContinueWith (task => {
+        mRefBattle.OrderByChild ("id").StartAt (roomId).GetValueAsync ().ContinueWithOnMainThread (task => {
             if (task.IsFaulted) {
                 Debug.Log ("Error " + task.Exception.StackTrace);
             } else if (task.IsCompleted) {
@@ -203,8 +205,8 @@ public class FirebaseController : MonoBehaviour {
                         }
                     }
 
-                    // slotIndex is set inside the toggleOnline transaction, so it can still be -1
-                    // here; in that case the ignore list is cleared so that later scans can
+                    // slotIndex is set once the toggleOnline transaction commits, so it can still
+                    // be -1 here; in that case the ignore list is cleared so that later scans can
                     // consider those rooms again.
                     if (slotIndex == -1) {
                         mapKeyIgnoreRoom.Clear ();
@@ -223,7 +225,7 @@ public class FirebaseController : MonoBehaviour {
     /// </summary>
     private IEnumerator generateBot () {
         yield return new WaitForSeconds (UnityEngine.Random.Range (1, 6));
-        mDbRef.GetValueAsync ().ContinueWith (task => {
+        mDbRef.GetValueAsync ().ContinueWithOnMainThread (task => {
             Debug.Log ("FirebaseController join room generate bot");
             if (mSavedRoomInfo.roomState == STATE_START ||
                 mSavedRoomInfo.roomState == STATE_LOCKED ||
@@ -427,11 +429,13 @@ public class FirebaseController : MonoBehaviour {
             // Starting the round needs at least two occupied seats, and bots count toward that.
             buttonLetsPlay.interactable = onlineCount >= 2;
 
-            // Only the host seats bots. StopCoroutine is given a new enumerator here, so it does
-            // not stop the bot coroutine that is already running.
+            // Only the host seats bots. The bot coroutine already running is stopped before a new
+            // one starts.
             if (roomInfo.hostIndex == slotIndex) {
-                StopCoroutine (generateBot ());
-                StartCoroutine (generateBot ());
+                if (botCoroutine != null) {
+                    StopCoroutine (botCoroutine);
+                }
+                botCoroutine = StartCoroutine (generateBot ());
             }
         }
 
@@ -544,7 +548,8 @@ public class FirebaseController : MonoBehaviour {
     /// <summary>
     /// After one second, each online bot under its target gains 1 to 4 points. Per pass, only one
     /// bot that reached its target is finished: the User1 check lacks the guard that the later
-    /// seats have. The whole room is then written back in one call.
+    /// seats have. Only the bots' seats are then written back, so the other players' seats are left
+    /// alone.
     /// </summary>
     private IEnumerator increaseScoreBots (RoomInfo roomInfo) {
         yield return new WaitForSeconds (1f);
@@ -595,8 +600,12 @@ public class FirebaseController : MonoBehaviour {
             }
         }
 
-        string json = JsonUtility.ToJson (roomInfo);
-        mDbRef.SetRawJsonValueAsync (json);
+        UserBattle[] users = { roomInfo.User1, roomInfo.User2, roomInfo.User3, roomInfo.User4 };
+        for (int i = 0; i < users.Length; i++) {
+            if (users[i].isBot ()) {
+                mDbRef.Child ("User" + (i + 1)).SetRawJsonValueAsync (JsonUtility.ToJson (users[i]));
+            }
+        }
     }
 
     /// <summary>
@@ -619,8 +628,8 @@ public class FirebaseController : MonoBehaviour {
                 imgAvatarUser.texture = mapAvatar[user.userId] as Texture;
             } else {
                 StorageReference storageRef = storage_ref.Child ("images/" + user.userId + ".png");
-                // This continuation may not run on Unity's main thread.
-                storageRef.GetDownloadUrlAsync ().ContinueWith ((Task<Uri> task) => {
+                // The continuation runs on Unity's main thread, where the coroutine can be started.
+                storageRef.GetDownloadUrlAsync ().ContinueWithOnMainThread ((Task<Uri> task) => {
                     if (!task.IsFaulted && !task.IsCanceled) {
                         StartCoroutine (showAvatarImg (task.Result.ToString (), imgAvatarUser, user.userId));
                     }
@@ -642,20 +651,31 @@ public class FirebaseController : MonoBehaviour {
             var www = new WWW (url);
             yield return www;
 
-            img.texture = www.texture;
-            mapAvatar[userId] = www.texture;
+            if (string.IsNullOrEmpty (www.error)) {
+                img.texture = www.texture;
+                mapAvatar[userId] = www.texture;
+            } else {
+                img.texture = defaultTextureAvartar;
+            }
         } else {
             img.texture = defaultTextureAvartar;
         }
     }
 
     /// <summary>
-    /// The current room is put on the ignore list before rejoining, so the scan skips it. The join
-    /// button is then disabled for 6 seconds.
+    /// The seat and the host role are released as back does, and the current room is put on the
+    /// ignore list before rejoining, so the scan skips it. The join button is then disabled for 6
+    /// seconds.
     /// </summary>
     public void findAnotherRoom () {
         if (mDbRef != null && !mapKeyIgnoreRoom.ContainsKey (mDbRef.Key)) {
             mapKeyIgnoreRoom.Add (mDbRef.Key, true);
+            toggleOffline (mDbRef.Child ("User" + slotIndex), userInfo.userId);
+            mDbRef.Child ("User" + slotIndex).OnDisconnect ().Cancel ();
+            if (mSavedRoomInfo != null && mSavedRoomInfo.hostIndex == slotIndex) {
+                mDbRef.Child ("hostIndex").SetValueAsync (-1);
+                mDbRef.Child ("hostIndex").OnDisconnect ().Cancel ();
+            }
             kickOut (mSavedRoomInfo);
 
             buttonJoinRoom.interactable = false;
@@ -676,17 +696,19 @@ public class FirebaseController : MonoBehaviour {
     }
 
     /// <summary>
-    /// The order matters: the seat and the host role are released while mDbRef is still set,
-    /// because unregisterListener clears it.
+    /// The order matters: the seat and the host role, with their on-disconnect writes, are
+    /// released while mDbRef is still set, because unregisterListener clears it.
     /// </summary>
     public void back () {
         if (mDbRef != null) {
             if (slotIndex != -1) {
                 toggleOffline (mDbRef.Child ("User" + slotIndex), userInfo.userId);
+                mDbRef.Child ("User" + slotIndex).OnDisconnect ().Cancel ();
             }
 
             if (mSavedRoomInfo != null && mSavedRoomInfo.hostIndex == slotIndex) {
                 mDbRef.Child ("hostIndex").SetValueAsync (-1);
+                mDbRef.Child ("hostIndex").OnDisconnect ().Cancel ();
             }
 
             if (mDbRef != null) {
@@ -1107,7 +1129,8 @@ public class FirebaseController : MonoBehaviour {
 
     /// <summary>
     /// Only when no real user is online are all four seats taken offline, which also removes the
-    /// bots. On abort the listener is removed, so this client stops getting room updates.
+    /// bots. On abort the listener is removed if it is still this room's, so this client stops
+    /// getting its updates.
     /// </summary>
     private void resetAllbotsIfNeed (DatabaseReference reference) {
         reference.RunTransaction (mutableData => {
@@ -1154,18 +1177,22 @@ public class FirebaseController : MonoBehaviour {
                 }
             }
 
-            unregisterListener ();
+            if (mDbRef == reference) {
+                unregisterListener ();
+            }
             return TransactionResult.Abort ();
         });
     }
 
     /// <summary>
-    /// Claims a seat only if it is free or already held by this user. On success it arms the
-    /// on-disconnect cleanup, records the seat, tries to become host, and moves the listener to
-    /// this room. If the seat is taken, the scan starts again.
+    /// Claims a seat only if it is free or already held by this user. Once the claim is committed it
+    /// arms the on-disconnect cleanup, records the seat, tries to become host, and moves the listener
+    /// to this room. If the seat is taken, the scan starts again.
     /// </summary>
     private void toggleOnline (DatabaseReference parent, DatabaseReference reference, UserBattle user, int index) {
         UnityEngine.Debug.Log ("toggle online 444");
+        // The handler may run again on newer data, so only its last run tells whether the seat is ours.
+        bool claimed = false;
         reference.RunTransaction (mutableData => {
             var o = mutableData.Value;
 
@@ -1194,7 +1221,18 @@ public class FirebaseController : MonoBehaviour {
                 newdata["avatarUrl"] = user.avatarUrl;
 
                 mutableData.Value = newdata;
+                claimed = true;
 
+                UnityEngine.Debug.Log ("toggle online 111");
+                return TransactionResult.Success (mutableData);
+            }
+
+            UnityEngine.Debug.Log ("toggle online 222");
+            claimed = false;
+            joinRoom ();
+            return TransactionResult.Abort ();
+        }).ContinueWithOnMainThread (task => {
+            if (claimed && !task.IsFaulted) {
                 reference.Child ("isOnline").OnDisconnect ().SetValue (false);
                 reference.Child ("gameState").OnDisconnect ().SetValue (UserBattle.STATE_GAMEOVER);
                 slotIndex = index;
@@ -1204,14 +1242,7 @@ public class FirebaseController : MonoBehaviour {
                 unregisterListener ();
                 mDbRef = parent;
                 registerListener ();
-
-                UnityEngine.Debug.Log ("toggle online 111");
-                return TransactionResult.Success (mutableData);
             }
-
-            UnityEngine.Debug.Log ("toggle online 222");
-            joinRoom ();
-            return TransactionResult.Abort ();
         });
     }
 
@@ -1254,10 +1285,11 @@ public class FirebaseController : MonoBehaviour {
     }
 
     /// <summary>
-    /// Sets the host only when no host is set, so two clients cannot both become host. On
-    /// disconnect the host role returns to -1.
+    /// Sets the host only when no host is set, so two clients cannot both become host. Once the
+    /// role is won, on disconnect it returns to -1.
     /// </summary>
     private void updateHostIndex (DatabaseReference reference, int slotIndex) {
+        bool won = false;
         reference.RunTransaction (mutableData => {
             var o = mutableData.Value;
             int hostIndex = -1;
@@ -1268,14 +1300,19 @@ public class FirebaseController : MonoBehaviour {
                 if (hostIndex == -1) {
                     values["hostIndex"] = slotIndex;
                     mutableData.Value = values;
+                    won = true;
 
-                    reference.Child ("hostIndex").OnDisconnect ().SetValue (-1);
                     generateBot ();
                     return TransactionResult.Success (mutableData);
                 }
             }
 
+            won = false;
             return TransactionResult.Abort ();
+        }).ContinueWithOnMainThread (task => {
+            if (won && !task.IsFaulted) {
+                reference.Child ("hostIndex").OnDisconnect ().SetValue (-1);
+            }
         });
     }
 

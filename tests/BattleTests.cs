@@ -151,6 +151,31 @@ namespace Tests
             Assert.Equal(host, found.hostIndex);
         }
 
+        /// <summary>Leaving a room frees its seat and host role, and leaves no on-disconnect write on them for the player who sits there next.</summary>
+        [Theory]
+        [InlineData("AnotherRoom")]
+        [InlineData("Back")]
+        public void LeavingARoomReleasesTheSeatAndTheHostRole(string button)
+        {
+            host = Start();
+            Enter();
+            host.Run("wait 1");
+            host.Run("click " + Lobby + button);
+            host.Run("wait 1");
+            var (room, at) = Room(1);
+            Assert.False(room.User1.isOnline);
+            Assert.Equal(-1, room.hostIndex);
+
+            Put(at, 1, new UserBattle("other", "Other", 0, true, UserBattle.STATE_NOT_READY));   // another player sits there and hosts
+            at.Child("hostIndex").SetValueAsync(1);
+            host.Run("wait 0");
+            FirebaseDatabase.DefaultInstance.GoOffline();   // this player's connection drops
+            (room, _) = Room(1);
+            Assert.True(room.User1.isOnline);
+            Assert.Equal(UserBattle.STATE_NOT_READY, room.User1.gameState);
+            Assert.Equal(1, room.hostIndex);
+        }
+
         [Fact]
         public void WhenTheHostLeavesTheSeatedPlayerBecomesHostAndSeatsBots()
         {
