@@ -162,7 +162,7 @@ public class RectangleControl :MonoBehaviour
         map.Add("JJ", 8);
         map.Add("IJ", 12);
         map.Add("I", 8);
-        map.Add("LM", 1);
+        map.Add("LM", 2);
         map.Add("JK", 6);
         map.Add("JKL", 7);
         map.Add("JL", 5);
@@ -683,8 +683,8 @@ public class RectangleControl :MonoBehaviour
 
                 if (isTouch)
                 {
-                    // At least one pass runs even for a mouse-only press, but Input.touches is
-                    // still indexed, so that pass needs a real touch.
+                    // At least one pass runs even for a mouse-only press, where the mouse stands
+                    // in as finger 0, beginning on the frame the button goes down.
                     int touchCount = Math.Max(Input.touchCount, 1);
 
                     for (var touchIndex = 0; touchIndex < touchCount; touchIndex++)
@@ -692,7 +692,8 @@ public class RectangleControl :MonoBehaviour
                         // Only the next three rows, starting from posCheckTouch, are tested for a
                         // hit.
                         int maxi = Math.Min(rectangles.Count, posCheckTouch + 3);
-                        var touch = Input.touches[touchIndex];
+                        var touch = Input.touchCount > 0 ? Input.touches[touchIndex] : new Touch {position = Input.mousePosition,
+                            phase = Input.GetMouseButtonDown(0) ? TouchPhase.Began : TouchPhase.Stationary};
                         var positionM = new Vector2(touch.position.x, touch.position.y);
                         var mouseWorld = (Vector2) Camera.main.ScreenToWorldPoint(positionM);
                         Rectangle foundRecObj = null;
@@ -1418,7 +1419,7 @@ public class RectangleControl :MonoBehaviour
         int temp = 0;
         // Runs until the summed length of the longer side (notes or beats) has been consumed; rows
         // are emitted whenever the two sides line up on a common boundary.
-        while (count < maxLength || temp > 50)
+        while (count < maxLength)
         {
             string currentNote;
             if (posArrayNotes >= sizeNoteArray)
@@ -1515,7 +1516,7 @@ public class RectangleControl :MonoBehaviour
             // Keeps taking further tokens from the shorter side until the difference subVal
             // reaches zero. The loop also stops when a side runs out.
             for (;
-                subVal != 0 || (count > maxLength || temp > 20);
+                subVal != 0 || count > maxLength;
                 temp++)
             {
                 int fillVal1 = 0;

@@ -157,7 +157,7 @@ public class RectangleControllerMultiplayer : MonoBehaviour
         map.Add("IJ", 12);
         map.Add("I", 8);
 
-        map.Add("LM", 1);
+        map.Add("LM", 2);
         map.Add("JK", 6);
         map.Add("JKL", 7);
         map.Add("JL", 5);
@@ -289,8 +289,8 @@ public class RectangleControllerMultiplayer : MonoBehaviour
         errorRec = TrashMan.spawn(errorRecsPrefab, new Vector2(15, 25), Quaternion.identity);
         errorRec.transform.SetParent(this.transform, false);
 
-        // This is read in Awake, before Start's generatePositions removes rows that are silent on
-        // both sides.
+        // Start reads this again after generatePositions removes rows that are silent on both
+        // sides.
         rectangleListSize = rectangleList.Count;
 
         adsHelper = new AdsHelper();
@@ -454,6 +454,7 @@ public class RectangleControllerMultiplayer : MonoBehaviour
     void Start()
     {
         generatePositions();
+        rectangleListSize = rectangleList.Count;
         start = this.transform.position;
 
         // Lifts the chart by startPoint rows of 0.26 screen height each. For example, startPoint 2
@@ -1510,7 +1511,7 @@ public class RectangleControllerMultiplayer : MonoBehaviour
         List<SoundInfo> soundsBeatInfo = new List<SoundInfo>();
 
         int tempp = 0;
-        while (countLength < compareLength || tempp > 50)
+        while (countLength < compareLength)
         {
             string note;
             string beat;
@@ -1607,7 +1608,7 @@ public class RectangleControllerMultiplayer : MonoBehaviour
                 soundsBeatInfo.Clear();
             }
 
-            while (deltaValue != 0 || countLength > compareLength || tempp > 20)
+            while (deltaValue != 0 || countLength > compareLength)
             {
                 int minusDelta = 0;
                 bool plusCount = false;

@@ -235,5 +235,22 @@ namespace Tests
             Assert.Equal(rewards, shown);
             Assert.Contains("Battle/Canvas/Header/Diamonds: " + diamonds, screen);
         }
+
+        /// <summary>The battle's charts are the catalogue's short ones, so a long segment goes to the round's parser itself.</summary>
+        [Fact]
+        public void ALongChartSegmentParsesIntoOneRowPerNoteOnEitherSide()
+        {
+            host = Start();
+            Enter();
+            host.Run("wait 12");
+            host.Run("click " + Lobby + "LetsPlay");
+            host.Run("wait 1");
+            var play = Host.Find("Battle/PlayMultiplayer").GetComponent<RectangleControllerMultiplayer>();
+            var rows = (List<RectangleSound>)typeof(RectangleControllerMultiplayer).GetField("rectangleList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(play);
+            int before = rows.Count;
+            var notes = Enumerable.Repeat("c1[L]", 60).ToArray();
+            Assert.True(System.Threading.Tasks.Task.Run(() => { play.parseData(notes, new[] { "U" }, "", ""); play.parseData(new[] { "U" }, notes, "", ""); }).Wait(TimeSpan.FromSeconds(20)), "parsing did not end");
+            Assert.Equal(before + 120, rows.Count);
+        }
     }
 }

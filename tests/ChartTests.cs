@@ -1,6 +1,8 @@
+using System;
 using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using AssemblyCSharp;
 using Xunit;
 
@@ -66,6 +68,19 @@ namespace Tests
             Miss();
             Assert.Contains(Over + "Score: 11", screen);
             Assert.DoesNotContain("error:", log.ToString());
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ALongSegmentLoadsAsOneTilePerNoteAndPlaysEveryNote(bool onTheBeatSide)
+        {
+            var notes = Enumerable.Range(0, 60).Select(i => "cdefgab"[i % 7] + "1").ToArray();
+            var chart = string.Join(",", notes.Select(n => n + "[L]"));
+            var open = Task.Run(() => StartWithChart(onTheBeatSide ? "U" : chart, onTheBeatSide ? chart : "U"));
+            Assert.True(open.Wait(TimeSpan.FromSeconds(20)), "the play screen did not open");
+            Play(60);
+            Assert.Equal(notes, Regex.Matches(log.ToString(), @"MainNotes/([a-g]\d)\b").Select(m => m.Groups[1].Value));
         }
 
         [Fact]
