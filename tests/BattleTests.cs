@@ -52,6 +52,17 @@ namespace Tests
             return screen;
         }
 
+        /// <summary>A new start: the lobby, the bots' arrival, Let's play, then the round for that much game time.</summary>
+        RectangleControllerMultiplayer Round(float seconds)
+        {
+            host = Start();
+            Enter();
+            host.Run("wait 12");
+            host.Run("click " + Lobby + "LetsPlay");
+            host.Run(FormattableString.Invariant($"wait {seconds}"));
+            return Host.Find("Battle/PlayMultiplayer").GetComponent<RectangleControllerMultiplayer>();
+        }
+
         static float Num(string s) => float.Parse(s, CultureInfo.InvariantCulture);
 
         static int Score(string screen, string path) => int.Parse(Regex.Match(screen, Regex.Escape(path) + @": (\d+)").Groups[1].Value);
@@ -223,13 +234,9 @@ namespace Tests
         [Fact]
         public void PassCompletedInABattleLeavesTheStoredSongsAlone()
         {
-            host = Start();
-            Enter();
-            host.Run("wait 12");
-            host.Run("click " + Lobby + "LetsPlay");
-            host.Run("wait 4");
+            var play = Round(4);
             var before = DatabaseHelper.getInstance().getAllSongs().Select(s => s.songId + " " + s.songName + " " + s.isUnlock).ToList();
-            Host.Find("Battle/PlayMultiplayer").GetComponent<RectangleControllerMultiplayer>().reset();   // the chart has scrolled past its end
+            play.reset();   // the chart has scrolled past its end
             Assert.Equal(before, DatabaseHelper.getInstance().getAllSongs().Select(s => s.songId + " " + s.songName + " " + s.isUnlock));
         }
 
@@ -265,12 +272,7 @@ namespace Tests
         [Fact]
         public void ALongChartSegmentParsesIntoOneRowPerNoteOnEitherSide()
         {
-            host = Start();
-            Enter();
-            host.Run("wait 12");
-            host.Run("click " + Lobby + "LetsPlay");
-            host.Run("wait 1");
-            var play = Host.Find("Battle/PlayMultiplayer").GetComponent<RectangleControllerMultiplayer>();
+            var play = Round(1);
             var rows = (List<RectangleSound>)typeof(RectangleControllerMultiplayer).GetField("rectangleList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(play);
             int before = rows.Count;
             var notes = Enumerable.Repeat("c1[L]", 60).ToArray();
