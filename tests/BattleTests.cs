@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J16 battle lobby and J17 battle round (FirebaseController, RectangleControllerMultiplayer, ResultController).</summary>
+    /// <summary>The battle lobby and the battle round (FirebaseController, RectangleControllerMultiplayer, ResultController).</summary>
     public class BattleTests : HostTest
     {
         const string Lobby = "Battle/Canvas/Waiting/", Result = "Battle/Canvas/Result/";
@@ -68,7 +68,7 @@ namespace Tests
         static int Score(string screen, string path) => int.Parse(Regex.Match(screen, Regex.Escape(path) + @": (\d+)").Groups[1].Value);
 
         [Fact]
-        public void J16_LobbySeatsThePlayerAsHostBotsArriveReadyAnotherRoomAndBack()
+        public void LobbySeatsThePlayerAsHostBotsArriveReadyAnotherRoomAndBack()
         {
             host = Start();
             var screen = Enter() + host.Run("wait 1");
@@ -106,7 +106,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J17_RoundFromLetsPlayThroughCountdownLiveScoresAndResultsToContinue()
+        public void RoundFromLetsPlayThroughCountdownLiveScoresAndResultsToContinue()
         {
             host = Start();
             Enter();

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J18 scroll buttons, J19 scene loader, J21 Storehouse.</summary>
+    /// <summary>The scroll buttons, the scene loader and Storehouse.</summary>
     public class ToolsTests : HostTest
     {
         static string Lists(string screen)
