@@ -63,8 +63,8 @@ public class CanvasController : MonoBehaviour
 
         // Puts the home toggle in its pressed state at launch. This matches the home panel being
         // the one shown first; showHome's early return would otherwise never set it.
-        Animator tAnim = (Animator)toggleHome.GetComponent(typeof(Animator));
-        tAnim.SetTrigger("Pressed");
+        Animator toggleHomeAnimator = (Animator)toggleHome.GetComponent(typeof(Animator));
+        toggleHomeAnimator.SetTrigger("Pressed");
     }
 
     DatabaseHelper helper;
@@ -108,14 +108,14 @@ public class CanvasController : MonoBehaviour
 
         // Exactly one toggle gets "Pressed" and the other two get "Normal". All three triggers are
         // set on each switch so no toggle stays highlighted from an earlier tab.
-        Animator tAnim = (Animator)toggleHome.GetComponent(typeof(Animator));
-        tAnim.SetTrigger("Pressed");
+        Animator toggleHomeAnimator = (Animator)toggleHome.GetComponent(typeof(Animator));
+        toggleHomeAnimator.SetTrigger("Pressed");
 
-        Animator tAnim2 = (Animator)toggleMusic.GetComponent(typeof(Animator));
-        tAnim2.SetTrigger("Normal");
+        Animator toggleMusicAnimator = (Animator)toggleMusic.GetComponent(typeof(Animator));
+        toggleMusicAnimator.SetTrigger("Normal");
 
-        Animator tAnim3 = (Animator)toggleSetting.GetComponent(typeof(Animator));
-        tAnim3.SetTrigger("Normal");
+        Animator toggleSettingAnimator = (Animator)toggleSetting.GetComponent(typeof(Animator));
+        toggleSettingAnimator.SetTrigger("Normal");
 
         GameStats.showHome();
     }
@@ -130,14 +130,14 @@ public class CanvasController : MonoBehaviour
         // loaded.
         songs = helper.getUnlockSongs();
 
-        Animator tAnim = (Animator)toggleMusic.GetComponent(typeof(Animator));
-        tAnim.SetTrigger("Pressed");
+        Animator toggleMusicAnimator = (Animator)toggleMusic.GetComponent(typeof(Animator));
+        toggleMusicAnimator.SetTrigger("Pressed");
 
-        Animator tAnim2 = (Animator)toggleHome.GetComponent(typeof(Animator));
-        tAnim2.SetTrigger("Normal");
+        Animator toggleHomeAnimator = (Animator)toggleHome.GetComponent(typeof(Animator));
+        toggleHomeAnimator.SetTrigger("Normal");
 
-        Animator tAnim3 = (Animator)toggleSetting.GetComponent(typeof(Animator));
-        tAnim3.SetTrigger("Normal");
+        Animator toggleSettingAnimator = (Animator)toggleSetting.GetComponent(typeof(Animator));
+        toggleSettingAnimator.SetTrigger("Normal");
 
         panelHome.SetActive(false);
         panelMusic.SetActive(true);
@@ -157,14 +157,14 @@ public class CanvasController : MonoBehaviour
             return;
         }
 
-        Animator tAnim = (Animator)toggleSetting.GetComponent(typeof(Animator));
-        tAnim.SetTrigger("Pressed");
+        Animator toggleSettingAnimator = (Animator)toggleSetting.GetComponent(typeof(Animator));
+        toggleSettingAnimator.SetTrigger("Pressed");
 
-        Animator tAnim2 = (Animator)toggleHome.GetComponent(typeof(Animator));
-        tAnim2.SetTrigger("Normal");
+        Animator toggleHomeAnimator = (Animator)toggleHome.GetComponent(typeof(Animator));
+        toggleHomeAnimator.SetTrigger("Normal");
 
-        Animator tAnim3 = (Animator)toggleMusic.GetComponent(typeof(Animator));
-        tAnim3.SetTrigger("Normal");
+        Animator toggleMusicAnimator = (Animator)toggleMusic.GetComponent(typeof(Animator));
+        toggleMusicAnimator.SetTrigger("Normal");
 
         panelHome.SetActive(false);
         panelMusic.SetActive(false);

@@ -96,14 +96,14 @@ public class FirebaseController : MonoBehaviour {
         item["songIndex"] = -1;
 
         for (int i = 0; i < 20; i++) {
-            string vb_generatedKey = tableBattle.Push ().Key;
+            string generatedKey = tableBattle.Push ().Key;
             item["RoomName"] = "Room " + (i + 1);
             item["id"] = (i + 1);
-            tableBattle.Child (vb_generatedKey).SetValueAsync (item);
-            tableBattle.Child (vb_generatedKey).Child ("User1").SetRawJsonValueAsync (notReadyUserJson);
-            tableBattle.Child (vb_generatedKey).Child ("User2").SetRawJsonValueAsync (notReadyUserJson);
-            tableBattle.Child (vb_generatedKey).Child ("User3").SetRawJsonValueAsync (notReadyUserJson);
-            tableBattle.Child (vb_generatedKey).Child ("User4").SetRawJsonValueAsync (notReadyUserJson);
+            tableBattle.Child (generatedKey).SetValueAsync (item);
+            tableBattle.Child (generatedKey).Child ("User1").SetRawJsonValueAsync (notReadyUserJson);
+            tableBattle.Child (generatedKey).Child ("User2").SetRawJsonValueAsync (notReadyUserJson);
+            tableBattle.Child (generatedKey).Child ("User3").SetRawJsonValueAsync (notReadyUserJson);
+            tableBattle.Child (generatedKey).Child ("User4").SetRawJsonValueAsync (notReadyUserJson);
         }
     }
 
@@ -1011,12 +1011,12 @@ public class FirebaseController : MonoBehaviour {
     }
 
     public static void createUser () {
-        DatabaseReference taleUsers = FirebaseDatabase.DefaultInstance.GetReference ("Users");
-        string vb_generatedKey = taleUsers.Push ().Key;
+        DatabaseReference tableUsers = FirebaseDatabase.DefaultInstance.GetReference ("Users");
+        string generatedKey = tableUsers.Push ().Key;
 
-        UserInfo user = UserInfo.generateRandomUser (vb_generatedKey);
+        UserInfo user = UserInfo.generateRandomUser (generatedKey);
         string userJson = JsonUtility.ToJson (user);
-        taleUsers.Child (vb_generatedKey).SetRawJsonValueAsync (userJson);
+        tableUsers.Child (generatedKey).SetRawJsonValueAsync (userJson);
 
         GameStats.saveUser (user);
     }

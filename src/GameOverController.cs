@@ -104,17 +104,17 @@ public class GameOverController : MonoBehaviour
 
 	private void playOneshotSound (int numberStars)
 	{
-		string testNote1 = "event:/Sound/MainNotes/OneCrown";
-		string testNote2 = "event:/Sound/MainNotes/TwoCrown";
-		string testNote3 = "event:/Sound/MainNotes/ThreeCrown";
+		string oneCrownNote = "event:/Sound/MainNotes/OneCrown";
+		string twoCrownNote = "event:/Sound/MainNotes/TwoCrown";
+		string threeCrownNote = "event:/Sound/MainNotes/ThreeCrown";
 		string noteName;
 		// Sound counts cycle every three: 1 or 4 play one crown, 2 or 5 two, 3 or 6 three.
 		if (numberStars % 3 == 1) {
-			noteName = testNote1;
+			noteName = oneCrownNote;
 		} else if (numberStars % 3 == 2) {
-			noteName = testNote2;
+			noteName = twoCrownNote;
 		} else {
-			noteName = testNote3;
+			noteName = threeCrownNote;
 		}
 		studioEvent.playOneShot (noteName);
 	}

@@ -78,8 +78,8 @@ public class GameStats : MonoBehaviour
 	/// </summary>
 	public static void setTotalDiamonds (long totalDiamonds)
 	{
-		var factories = getTotalDiamonds ();
-		PlayerPrefs.SetFloat ("PREF_TOTAL_DIAMONDS", totalDiamonds + factories);
+		var currentDiamonds = getTotalDiamonds ();
+		PlayerPrefs.SetFloat ("PREF_TOTAL_DIAMONDS", totalDiamonds + currentDiamonds);
 	}
 
 	public static long getTotalDiamonds ()

@@ -22,7 +22,7 @@ public class MenuWrapper : MonoBehaviour
 	/// Holds the play screen instance. Null means the menu is showing, and the null checks stop a
 	/// second play screen being created.
 	/// </summary>
-	private GameObject instantiedPrefabMultiplayer;
+	private GameObject playSceneInstance;
 	public Image toggleHome,toggleMusic,toggleSetting;
 	public Text textNotes,textDiamonds;	
 	public Texture starHighLight,starNormal;
@@ -64,9 +64,9 @@ public class MenuWrapper : MonoBehaviour
 		// The play screen appears 0.1 s later. Calls repeated in that window each start a
 		// coroutine, but only the first one instantiates.
 		yield return new WaitForSeconds (0.1f);
-		if (instantiedPrefabMultiplayer == null) {			
-			instantiedPrefabMultiplayer = Instantiate (playScenePrefab, transform.position, transform.rotation) as GameObject;
-			instantiedPrefabMultiplayer.transform.SetParent (transform);
+		if (playSceneInstance == null) {			
+			playSceneInstance = Instantiate (playScenePrefab, transform.position, transform.rotation) as GameObject;
+			playSceneInstance.transform.SetParent (transform);
 
 			// Rebinding returns the tapped row's play buttons to their default animation state
 			// before the menu is hidden.
@@ -100,9 +100,9 @@ public class MenuWrapper : MonoBehaviour
 
 	IEnumerator startGameSceneStickySong(){
 		yield return new WaitForSeconds (0.1f);
-		if (instantiedPrefabMultiplayer == null) {			
-			instantiedPrefabMultiplayer = Instantiate (playScenePrefab, transform.position, transform.rotation) as GameObject;
-			instantiedPrefabMultiplayer.transform.SetParent (transform);
+		if (playSceneInstance == null) {			
+			playSceneInstance = Instantiate (playScenePrefab, transform.position, transform.rotation) as GameObject;
+			playSceneInstance.transform.SetParent (transform);
 
 			menuContent.SetActive (false);
 		}
@@ -112,9 +112,9 @@ public class MenuWrapper : MonoBehaviour
 	/// Does nothing unless a play screen exists, so a second call is harmless.
 	/// </summary>
 	public void detach(){		
-		if (instantiedPrefabMultiplayer != null) {
-			DestroyObject (instantiedPrefabMultiplayer);
-			instantiedPrefabMultiplayer = null;
+		if (playSceneInstance != null) {
+			DestroyObject (playSceneInstance);
+			playSceneInstance = null;
 			menuContent.SetActive (true);
 
 			// Every toggle goes back to Normal first, so exactly one ends up Pressed. Settings is

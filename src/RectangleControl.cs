@@ -138,7 +138,7 @@ public class RectangleControl :MonoBehaviour
     /// Which tile each finger first touched, keyed by fingerId. Moves and releases are only
     /// honoured for that same tile.
     /// </summary>
-    private Dictionary<int, Rectangle> dictionary = new Dictionary<int, Rectangle>();
+    private Dictionary<int, Rectangle> rectangleByFingerId = new Dictionary<int, Rectangle>();
 
     //check one rectangle missed
     private RectangleSound compareRectangleSound;
@@ -1125,10 +1125,10 @@ public class RectangleControl :MonoBehaviour
         // Stars are only earned by score in normal mode. Custom speed mode starts at three stars.
         if(!playingSong.isPlayCustomSpeedMode)
         {
-            int newNumberStart = playingSong.getNumberStarCollectedBaseCurrentScore(score);
-            if(newNumberStart > numberStarsReach)
+            int newNumberStars = playingSong.getNumberStarCollectedBaseCurrentScore(score);
+            if(newNumberStars > numberStarsReach)
             {
-                numberStarsReach = newNumberStart;
+                numberStarsReach = newNumberStars;
                 StartCoroutine(animateStars());
             }
         }
@@ -1290,7 +1290,7 @@ public class RectangleControl :MonoBehaviour
     {
         if (touch.phase == TouchPhase.Began)
         {
-            dictionary[touch.fingerId] = rec;
+            rectangleByFingerId[touch.fingerId] = rec;
             return true;
         }
 
@@ -1314,9 +1314,9 @@ public class RectangleControl :MonoBehaviour
         // hides its glow.
         if (touch.phase == TouchPhase.Canceled || touch.phase == TouchPhase.Ended)
         {
-            if (dictionary.ContainsKey(touch.fingerId))
+            if (rectangleByFingerId.ContainsKey(touch.fingerId))
             {
-                var rec = dictionary[touch.fingerId];
+                var rec = rectangleByFingerId[touch.fingerId];
                 if (rec)
                 {
                     if (rec is LongRectangle)
@@ -1324,7 +1324,7 @@ public class RectangleControl :MonoBehaviour
                         resetPositionCircleGlow();
                     }
 
-                    dictionary.Remove(touch.fingerId);
+                    rectangleByFingerId.Remove(touch.fingerId);
                 }
 
                 return true;
@@ -1336,9 +1336,9 @@ public class RectangleControl :MonoBehaviour
 
     public Rectangle getRectangleBaseFingerId(int fingerId)
     {
-        if (dictionary.ContainsKey(fingerId))
+        if (rectangleByFingerId.ContainsKey(fingerId))
         {
-            return dictionary[fingerId];
+            return rectangleByFingerId[fingerId];
         }
 
         return null;

@@ -91,7 +91,7 @@ public class RectangleControllerMultiplayer : MonoBehaviour
 
     private float timeSinceLastAnimation = -1;
 
-    private Dictionary<int, Rectangle> dictionary = new Dictionary<int, Rectangle>();
+    private Dictionary<int, Rectangle> rectangleByFingerId = new Dictionary<int, Rectangle>();
 
     private float deviceDensity = 0;
 
@@ -174,23 +174,23 @@ public class RectangleControllerMultiplayer : MonoBehaviour
 
         animEmptyGlowCircle = emptyGlowCircle.GetComponent<Animator>();
 
-        foreach (Transform transform in this.transform)
+        foreach (Transform child in this.transform)
         {
-            if (transform.name == ("blue_line"))
+            if (child.name == "blue_line")
             {
-                rectangleBlueL = transform.GetComponent<SpriteRenderer>();
+                rectangleBlueL = child.GetComponent<SpriteRenderer>();
             }
-            else if (transform.name == ("cyan_gradient_overlay"))
+            else if (child.name == "cyan_gradient_overlay")
             {
-                rectangleEffect = transform.GetComponent<SpriteRenderer>();
+                rectangleEffect = child.GetComponent<SpriteRenderer>();
             }
-            else if (transform.name == ("cyan_gradient_bg"))
+            else if (child.name == "cyan_gradient_bg")
             {
-                rectangleOverlay = transform.GetComponent<SpriteRenderer>();
+                rectangleOverlay = child.GetComponent<SpriteRenderer>();
             }
-            else if (transform.name == ("black_line"))
+            else if (child.name == "black_line")
             {
-                rectangleBlackL = transform.GetComponent<SpriteRenderer>();
+                rectangleBlackL = child.GetComponent<SpriteRenderer>();
             }
         }
         orginalBoundOverlay = rectangleOverlay.bounds;
@@ -1312,10 +1312,10 @@ public class RectangleControllerMultiplayer : MonoBehaviour
 
         Animator[] anims = crownsHighScore.GetComponentsInChildren<Animator>();
         // The crown count is the stars beyond three.
-        int numStarsReach = (numberStarsReach - 3);
-        int posStart = (numStarsReach == 1) ? 1 : 0;
+        int numberCrowns = (numberStarsReach - 3);
+        int posStart = (numberCrowns == 1) ? 1 : 0;
 
-        for (int i = posStart; i < posStart + numStarsReach; i++)
+        for (int i = posStart; i < posStart + numberCrowns; i++)
         {
             Animator anim = anims[i];
             anim.SetTrigger("Pressed");
@@ -1347,22 +1347,22 @@ public class RectangleControllerMultiplayer : MonoBehaviour
     /// </summary>
     private void playOneshotSound(int numberStars)
     {
-        string soundPre = "event:/Sound/MainNotes/PassPageOne";
-        string soundOne = "event:/Sound/MainNotes/PassPageTwo";
-        string soundTwo = "event:/Sound/MainNotes/PassPageThree";
+        string soundOne = "event:/Sound/MainNotes/PassPageOne";
+        string soundTwo = "event:/Sound/MainNotes/PassPageTwo";
+        string soundThree = "event:/Sound/MainNotes/PassPageThree";
 
         string pageSoundSelected;
         if (numberStars % 3 == 1)
         {
-            pageSoundSelected = soundPre;
+            pageSoundSelected = soundOne;
         }
         else if (numberStars % 3 == 2)
         {
-            pageSoundSelected = soundOne;
+            pageSoundSelected = soundTwo;
         }
         else
         {
-            pageSoundSelected = soundTwo;
+            pageSoundSelected = soundThree;
         }
         studioEvent.playOneShot(pageSoundSelected);
     }
@@ -1374,7 +1374,7 @@ public class RectangleControllerMultiplayer : MonoBehaviour
     {
         if (touch.phase == TouchPhase.Began)
         {
-            dictionary[touch.fingerId] = rec;
+            rectangleByFingerId[touch.fingerId] = rec;
             return true;
         }
         return false;
@@ -1402,9 +1402,9 @@ public class RectangleControllerMultiplayer : MonoBehaviour
         if (touch.phase == TouchPhase.Ended
           || touch.phase == TouchPhase.Canceled)
         {
-            if (dictionary.ContainsKey(touch.fingerId))
+            if (rectangleByFingerId.ContainsKey(touch.fingerId))
             {
-                Rectangle rec = dictionary[touch.fingerId];
+                Rectangle rec = rectangleByFingerId[touch.fingerId];
 
                 if (!!rec)
                 {
@@ -1412,7 +1412,7 @@ public class RectangleControllerMultiplayer : MonoBehaviour
                     {
                         resetPositionCircleGlow();
                     }
-                    dictionary.Remove(touch.fingerId);
+                    rectangleByFingerId.Remove(touch.fingerId);
                 }
                 return true;
             }
@@ -1422,9 +1422,9 @@ public class RectangleControllerMultiplayer : MonoBehaviour
 
     public Rectangle getRectangleBaseFingerId(int fingerId)
     {
-        if (dictionary.ContainsKey(fingerId))
+        if (rectangleByFingerId.ContainsKey(fingerId))
         {
-            return dictionary[fingerId];
+            return rectangleByFingerId[fingerId];
         }
         return null;
     }

@@ -12,7 +12,7 @@ public class ScreenResolutionUtils : MonoBehaviour {
 	void refresh() {
 		// Half the screen height, but never below 960: 2400 gives 1200, 1600 gives 960.
 		var height = System.Math.Max(Screen.height/2, 960);
-		var myInt = (int)(Camera.main.aspect*height);
-        Screen.SetResolution(myInt,height, true);
+		var width = (int)(Camera.main.aspect*height);
+        Screen.SetResolution(width,height, true);
     }
 }

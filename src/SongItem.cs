@@ -80,7 +80,7 @@ public class SongItem : InfinityBaseItem
         rect = rect.Find("ItemListPrefab").GetComponent<RectTransform>();
         rect.transform.gameObject.SetActive(true);
         var titleText = rect.Find("TitlePanel/TitleText").GetComponent<Text>();
-        var beatScoreText = rect.Find("Score").GetComponent<Text>();
+        var bestScoreText = rect.Find("Score").GetComponent<Text>();
         var numberText = rect.Find("Number").GetComponent<Text>();
         var playButton = rect.Find("ButtonWrapper/PlayButton").GetComponent<Button>();
         var playButtonCustomSpeed = rect.Find("ButtonWrapper/PlayButtonCustomSpeed").GetComponent<Button>();
@@ -89,14 +89,14 @@ public class SongItem : InfinityBaseItem
         // At least three active RawImage children are needed, or indexing stars throws.
         var stars = starsObject.GetComponentsInChildren<RawImage>();
 
-        int beatStarNumber = info.numberStarsReach;
+        int numberStars = info.numberStarsReach;
         // Up to 3 shows that many stars. From 4 the icons switch to crowns, count minus 3: 4 gives
         // 1 crown, 6 gives 3, above 6 all three stay highlighted.
-        if (beatStarNumber < 4)
+        if (numberStars < 4)
         {
             for (int i = 0; i < 3; i++)
             {
-                if (i < beatStarNumber)
+                if (i < numberStars)
                 {
                     stars[i].texture = starHighLight;
                 }
@@ -108,10 +108,10 @@ public class SongItem : InfinityBaseItem
         }
         else
         {
-            int model = beatStarNumber - 3;
+            int crownAvail = numberStars - 3;
             for (int i = 0; i < 3; i++)
             {
-                if (i < model)
+                if (i < crownAvail)
                 {
                     stars[i].texture = crownHighlight;
                 }
@@ -124,7 +124,7 @@ public class SongItem : InfinityBaseItem
 
 
         titleText.text = info.songName;
-        beatScoreText.text = info.bestScore.ToString();
+        bestScoreText.text = info.bestScore.ToString();
         var playButtonController = playButton.GetComponent<ButtonController>();
         playButtonController.songInfo = info;
         playButtonController.songId = info.songId;

@@ -34,9 +34,9 @@ public class StickySongController : MonoBehaviour
         menuWrapper.startPlaySceneStickySong();
         // Clear the game-over flag before the song starts.
         RectangleParent.isGameOver = false;
-        var clip = GetComponent<FMODUnity.StudioEventEmitter>();
+        var emitter = GetComponent<FMODUnity.StudioEventEmitter>();
 
 
-        SongController.getInstance().playNoteSAccordingClick(clip);
+        SongController.getInstance().playNoteSAccordingClick(emitter);
     }
 }
