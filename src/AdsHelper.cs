@@ -65,10 +65,8 @@ public class AdsHelper
 
         // Initialize an InterstitialAd.
         this.interstitial = new InterstitialAd(adUnitId);
-        // Create an empty ad request.
-        AdRequest request = new AdRequest.Builder().Build();
-        // Load the interstitial with the request.
-        interstitial.OnAdClosed += new EventHandler<EventArgs>(HandleInterstitialClosed);
+        // Load the interstitial with an empty ad request.
+        interstitial.OnAdClosed += HandleInterstitialClosed;
         interstitial.LoadAd(createAdRequrest());
     }
 

@@ -275,7 +275,7 @@ public class CanvasController : MonoBehaviour
             yield return null;
         }
 
-        text.text = (cirlce.fillAmount).ToString() + "%";
+        text.text = cirlce.fillAmount.ToString() + "%";
     }
 
     /// <summary>

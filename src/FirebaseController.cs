@@ -131,8 +131,6 @@ public class FirebaseController : MonoBehaviour {
                 UserInfo user = GameStats.getUserInfo ();
                 UserBattle saveUser = new UserBattle (user.userId, user.username, 0, true,
                     UserBattle.STATE_NOT_READY, user.avatarUrl);
-                string saveUserTmp = JsonUtility.ToJson (saveUser);
-
                 foreach (var childSnapshot in snapshot.Children) {
                     string childData = childSnapshot.GetRawJsonValue ();
                     RoomInfo roomInfo = JsonUtility.FromJson<RoomInfo> (childData);
@@ -257,8 +255,6 @@ public class FirebaseController : MonoBehaviour {
                     Debug.Log ("empty slot " + slotIndexEmpty);
 
                     if (slotIndexEmpty != -1) {
-                        int index = slotIndexEmpty;
-
                         string userName = "Guest_" + botName[UnityEngine.Random.Range (0, botName.Length)];
                         // Every bot shares the same defaultBotId, so bots are told apart only by
                         // their slotIndex and userName.
@@ -270,8 +266,7 @@ public class FirebaseController : MonoBehaviour {
                         saveUser.slotIndex = slotIndexEmpty;
 
                         Debug.Log ("back empty slot " + slotIndexEmpty);
-                        string saveUserTmp = JsonUtility.ToJson (saveUser);
-                        toggleOnlineBot (mDbRef.Child ("User" + index), saveUser, index);
+                        toggleOnlineBot (mDbRef.Child ("User" + slotIndexEmpty), saveUser, slotIndexEmpty);
                     }
                 }
             }
@@ -625,7 +620,7 @@ public class FirebaseController : MonoBehaviour {
         // once from Storage under images/<userId>.png and kept in mapAvatar.
         if (!user.isBot () && !string.IsNullOrEmpty (user.avatarUrl)) {
             if (mapAvatar.ContainsKey (user.userId)) {
-                imgAvatarUser.texture = mapAvatar[user.userId] as Texture;
+                imgAvatarUser.texture = mapAvatar[user.userId];
             } else {
                 StorageReference storageRef = storage_ref.Child ("images/" + user.userId + ".png");
                 // The continuation runs on Unity's main thread, where the coroutine can be started.
@@ -1038,11 +1033,6 @@ public class FirebaseController : MonoBehaviour {
                     var user3 = (Dictionary<string, object>) values["User3"];
                     var user4 = (Dictionary<string, object>) values["User4"];
 
-                    var stateUser1 = Convert.ToInt32 (user1["gameState"]);
-                    var stateUser2 = Convert.ToInt32 (user2["gameState"]);
-                    var stateUser3 = Convert.ToInt32 (user3["gameState"]);
-                    var stateUser4 = Convert.ToInt32 (user4["gameState"]);
-
                     if (Convert.ToInt32 (user1["gameState"]) == UserBattle.STATE_START) {
                         user1["gameState"] = UserBattle.STATE_GAMEOVER;
                         user1["score"] = Convert.ToInt32 (user1["score"]) + 20;
@@ -1209,9 +1199,6 @@ public class FirebaseController : MonoBehaviour {
             // When the node is not a dictionary, isOnline stays false, so an empty seat can always
             // be claimed.
             if (!isOnline || (isOnline && userStateId.Equals (user.userId))) {
-                UserBattle saveUser = new UserBattle (userInfo.userId, userInfo.username, 0, true,
-                    UserBattle.STATE_NOT_READY, userInfo.avatarUrl);
-
                 var newdata = new Dictionary<string, object> ();
                 newdata["userId"] = user.userId;
                 newdata["userName"] = user.userName;
@@ -1257,9 +1244,6 @@ public class FirebaseController : MonoBehaviour {
 
                 // Bots are matched by name, because all of them share one id.
                 if (!isOnline || (isOnline && userStateName.Equals (user.userName))) {
-                    UserBattle saveUser = new UserBattle (userInfo.userId, userInfo.username, 0, true,
-                        UserBattle.STATE_NOT_READY, userInfo.avatarUrl);
-
                     var newdata = new Dictionary<string, object> ();
                     newdata["userId"] = user.userId;
                     newdata["userName"] = user.userName;

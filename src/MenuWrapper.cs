@@ -65,7 +65,7 @@ public class MenuWrapper : MonoBehaviour
 		// coroutine, but only the first one instantiates.
 		yield return new WaitForSeconds (0.1f);
 		if (playSceneInstance == null) {			
-			playSceneInstance = Instantiate (playScenePrefab, transform.position, transform.rotation) as GameObject;
+			playSceneInstance = Instantiate (playScenePrefab, transform.position, transform.rotation);
 			playSceneInstance.transform.SetParent (transform);
 
 			// Rebinding returns the tapped row's play buttons to their default animation state
@@ -101,7 +101,7 @@ public class MenuWrapper : MonoBehaviour
 	IEnumerator startGameSceneStickySong(){
 		yield return new WaitForSeconds (0.1f);
 		if (playSceneInstance == null) {			
-			playSceneInstance = Instantiate (playScenePrefab, transform.position, transform.rotation) as GameObject;
+			playSceneInstance = Instantiate (playScenePrefab, transform.position, transform.rotation);
 			playSceneInstance.transform.SetParent (transform);
 
 			menuContent.SetActive (false);

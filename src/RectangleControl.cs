@@ -612,7 +612,7 @@ public class RectangleControl :MonoBehaviour
         flagShouldIncreaseCrown++;
         transform.position = new Vector3(start.x, orginalPosY, start.z);
         rectangles.Clear();
-        float deltaY = Camera.main.orthographicSize * 2 * 1;
+        float deltaY = Camera.main.orthographicSize * 2;
         
         isEndSong = false;
         
@@ -1359,13 +1359,13 @@ public class RectangleControl :MonoBehaviour
             // second.
             if (size == 0) continue;
             string score0 = musicItem.scores[0];
-            string score1 = musicItem.scores[(1)];
+            string score1 = musicItem.scores[1];
             double beats = (musicItem.baseBeats * deltaSpeed);
             defaultSpeed = (float) (1 - beats) * deviceDensity * 5;
             // This overwrites the previous line's result, so only this formula sets the speed.
             // With baseBeats 0.25 the speed is 9; with 0.5 it is 9 + (-0.25 * 9) = 6.75. The last
             // music item with scores decides the value.
-            defaultSpeed = (float) (9 + (0.25 - beats) * 9);
+            defaultSpeed = (float) (constSpeed + (0.25 - beats) * constSpeed);
             Debug.Log("speed default " + musicItem.baseBeats + " id " + musicItem.id + " device density " + deviceDensity);
             string[] notesArray = score0.Split(';');
             string[] beatsArray = score1.Split(';');
@@ -1721,7 +1721,6 @@ public class RectangleControl :MonoBehaviour
             {
                 var soundMultiItems = item.Split('.');
                 var size = soundMultiItems.Length;
-                var re = new SoundMinimal[size];
                 for (int i = 0; i < size; i++)
                 {
                     var soundInside = soundMultiItems[i];

@@ -213,7 +213,7 @@ public class RectangleControllerMultiplayer : MonoBehaviour
         setupPositionButtonStart();
         // setupPositionButtonStart must run first, because it sets the button's scale and position
         // read here. The result is the viewport y just above the button, plus the padding.
-        defaultRecY = (((((positionBtnStart.y + btnStart.bounds.size.y) + worldHeight / 2) / worldHeight) + defaultPadding));
+        defaultRecY = (positionBtnStart.y + btnStart.bounds.size.y + worldHeight / 2) / worldHeight + defaultPadding;
 
         scaleBlackXY = defaultWidth / rectangleBlackL.bounds.size.x;
         scaleBlueX = defaultWidth / rectangleBlueL.bounds.size.x;
@@ -718,7 +718,7 @@ public class RectangleControllerMultiplayer : MonoBehaviour
         this.transform.position = new Vector3(start.x, orginalPosY, start.z);
         rectangles.Clear();
 
-        float distanceMoved = Camera.main.orthographicSize * 2 * 1;
+        float distanceMoved = Camera.main.orthographicSize * 2;
 
         isEndSong = false;
 
@@ -817,7 +817,7 @@ public class RectangleControllerMultiplayer : MonoBehaviour
                         }
                         // Unity's object-to-bool conversion is false for null and for destroyed
                         // objects.
-                        if (!!recScript)
+                        if (recScript)
                         {
                             bool isLongRec = recScript is LongRectangle;
                             Vector3 orginalPosition = tempObj.transform.position;
@@ -841,7 +841,7 @@ public class RectangleControllerMultiplayer : MonoBehaviour
                                     GameObject transparentRecObj = transparentRecs[currentTransparentPos];
 
                                     transparentRecObj.transform.position = orginalPosition;
-                                    transparentRecObj.transform.localScale = new Vector2(defaultWidth / orginalBoundTransparentRec.size.x, (recScript.heightRecInWorld) / orginalBoundTransparentRec.size.y);
+                                    transparentRecObj.transform.localScale = new Vector2(defaultWidth / orginalBoundTransparentRec.size.x, recScript.heightRecInWorld / orginalBoundTransparentRec.size.y);
                                     currentTransparentPos++;
                                     rectangleEffect.transform.position = new Vector2(-15f, -25f);
                                     rectangleOverlay.transform.position = new Vector2(-15f, -25f);
@@ -1159,7 +1159,7 @@ public class RectangleControllerMultiplayer : MonoBehaviour
             Rectangle rec = obj.GetComponent<Rectangle>();
             if (rs.heightRectangleInRow == 1)
             {
-                if (!!rec && !isGameOver(rec))
+                if (rec && !isGameOver(rec))
                 {
                     rec.reset();
                 }
@@ -1167,7 +1167,7 @@ public class RectangleControllerMultiplayer : MonoBehaviour
             else
             {
                 rec = obj.GetComponentInChildren<Rectangle>();
-                if (!!rec && !isGameOver(rec))
+                if (rec && !isGameOver(rec))
                 {
                     rec.reset();
                 }
@@ -1406,7 +1406,7 @@ public class RectangleControllerMultiplayer : MonoBehaviour
             {
                 Rectangle rec = rectangleByFingerId[touch.fingerId];
 
-                if (!!rec)
+                if (rec)
                 {
                     if (rec is LongRectangle)
                     {
@@ -1767,17 +1767,17 @@ public class RectangleControllerMultiplayer : MonoBehaviour
             }
             else if (sound.Contains("%"))
             {
-                delta = (float)0.3;
+                delta = 0.3f;
                 speciChar = '%';
             }
             else if (sound.Contains("@"))
             {
-                delta = (float)0.6;
+                delta = 0.6f;
                 speciChar = '@';
             }
             else if (sound.Contains("^"))
             {
-                delta = (float)0.8;
+                delta = 0.8f;
                 speciChar = '^';
             }
             containbackSpaceNote = true;

@@ -86,7 +86,7 @@ public class ResultController : MonoBehaviour
 
         // Only a player below the best score can continue at once; a player at the best score
         // waits for the reveal to enable the button.
-        buttonContinue.interactable = myscore < bestScore ? true : false;
+        buttonContinue.interactable = myscore < bestScore;
 
         // Crowns and rewards stay hidden until the delayed reveal.
         hideRewardObj(obj1);
@@ -176,7 +176,7 @@ public class ResultController : MonoBehaviour
         rewardObj.FindChild("NumberDiamonds").GetComponent<Text>().text = isLose ? "-2" : "+"+ numberDiamondReceive;
 
         //showing crown
-        obj.transform.FindChild("Crown").gameObject.SetActive(isLose? false: true);
+        obj.transform.FindChild("Crown").gameObject.SetActive(!isLose);
     }
     private void hideRewardObj(GameObject obj)
     {

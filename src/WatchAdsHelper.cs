@@ -43,11 +43,9 @@ public class WatchAdsHelper : MonoBehaviour {
 
     private void HandleRewardBasedVideoRewarded(object sender, Reward args)
     {
-        string type = args.Type;
-        double amount = args.Amount;
         adhelper.RequestRewardBasedVideo();
         CanvasController canvasController= GetComponentInParent<CanvasController>();
-        // Each reward adds 50 points whatever Type and Amount the ad reports; needs a
+        // Each reward adds 50 points whatever the ad reports; needs a
         // CanvasController on a parent.
         canvasController.updateScore(50);
     }

@@ -38,8 +38,6 @@ namespace GoogleMobileAds.Api
 
     public class Reward : EventArgs
     {
-        public string Type { get; set; }
-        public double Amount { get; set; }
     }
 
     /// <summary>What both ad kinds share: a load that succeeds one frame later, used up by one show.</summary>
@@ -121,7 +119,7 @@ namespace GoogleMobileAds.Api
             if (!Shown("rewarded video")) return;
             EngineHost.Post(() =>
             {
-                OnAdRewarded?.Invoke(this, new Reward { Type = "score", Amount = 50 });
+                OnAdRewarded?.Invoke(this, new Reward());
                 OnAdClosed?.Invoke(this, EventArgs.Empty);
             });
         }
