@@ -32,7 +32,7 @@ namespace Example
             return Obj(name, parent, new[] { typeof(RectTransform) }.Concat(components).ToArray());
         }
 
-        /// <summary>An object drawn with a blank sprite of the given size (world units).</summary>
+        /// <summary>An object drawn with a blank sprite (one world unit square).</summary>
         public static SpriteRenderer Spr(string name, Transform parent, params Type[] components)
         {
             var sr = Obj(name, parent, new[] { typeof(SpriteRenderer) }.Concat(components).ToArray()).GetComponent<SpriteRenderer>();

@@ -76,10 +76,10 @@ public class GameStats : MonoBehaviour
 	/// Adds to the stored total rather than replacing it; the value is kept as a float, so very
 	/// large totals lose precision.
 	/// </summary>
-	public static void setTotalDiamonds (long totalDiamonds)
+	public static void setTotalDiamonds (long diamonds)
 	{
-		var currentDiamonds = getTotalDiamonds ();
-		PlayerPrefs.SetFloat ("PREF_TOTAL_DIAMONDS", totalDiamonds + currentDiamonds);
+		var totalDiamonds = getTotalDiamonds ();
+		PlayerPrefs.SetFloat ("PREF_TOTAL_DIAMONDS", diamonds + totalDiamonds);
 	}
 
 	public static long getTotalDiamonds ()
